@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 using Nova.PDLayer.Plugins.ChipCommon.MVVM;
 using System.Windows.Controls;
 

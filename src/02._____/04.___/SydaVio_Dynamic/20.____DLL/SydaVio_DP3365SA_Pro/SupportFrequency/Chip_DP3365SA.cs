@@ -90,6 +90,12 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
         }
         #region 更新參數
 
+        public override void InitParam(ReceiverCard receiverCard, DPChipsSetting chipSetting)
+        {
+            _receiverCard = receiverCard;
+            _chipSetting = chipSetting;
+            base.InitParam(receiverCard, chipSetting);
+        }
         public override void AfterInitParam()
         {
             for (int i = 0, j = CardParam?.Count ?? 0; i < j; i++)
