@@ -9,13 +9,13 @@ using Nova.DMLayer.Object.ScanBoard;
 namespace Chip_DP3365SA_Pro.Tests
 {
     /// <summary>
-    /// 构建接收卡，并像主机一样初始化芯片（60 Hz、120 Hz）
+    /// 构建接收卡（寄存器 i 各色为 0x0i0A），并像主机一样初始化芯片（60 Hz、120 Hz）
     /// </summary>
     internal static class TestCard
     {
         public static Chip_DP3365SA InitChip(out ReceiverCard card)
         {
-            var groups = Enumerable.Range(0, 32).Select(i => new RegValueGroup { Red = 0x0A, Green = 0x0A, Blue = 0x0A }).ToArray();
+            var groups = Enumerable.Range(0, 32).Select(i => (ushort)(i << 8 | 0x0A)).Select(x => new RegValueGroup { Red = x, Green = x, Blue = x }).ToArray();
             card = new ReceiverCard();
             card.ConstData.ChipRegisterGroups = groups;
             card.RegisterList = groups.Select((g, i) => new Register { Address = i, Value = g.Clone() }).ToList();
