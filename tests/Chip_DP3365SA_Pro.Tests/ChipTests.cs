@@ -127,7 +127,7 @@ namespace Chip_DP3365SA_Pro.Tests
             Assert.Equal(0x0A, info.SendDataPointDtect[24]);
             var latPower = card.ConstData.ChipRegisterLatPower;
             Assert.Equal(0x090A, latPower[8].Red);
-            Assert.Null(latPower[31]);
+            Assert.Equal(31, latPower.Length);
             var pointDetect = card.ConstData.ChipRegisterPointDetect;
             Assert.Equal(9, pointDetect.Length);
             Assert.Equal(0x0D4A, pointDetect[6].Red);

@@ -271,7 +271,7 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
             }
             else
             {
-                var result = new RegValueGroup[regValueGroups.Length];
+                var result = new RegValueGroup[regValueGroups.Length > 8 ? regValueGroups.Length - 1 : regValueGroups.Length];
                 int num = 0;
                 for (int i = 0; i < regValueGroups.Length; i++)
                 {
