@@ -70,7 +70,7 @@ namespace Example
 
             ((ICommunication2)chip).SetRegisterBadPoint();
             Console.WriteLine("bad point: register 0 = {0:X4}, bad-point frame byte 123 = {1:X2}, power-on {2} groups, point detect {3} groups",
-                card.ConstData.ChipRegisterBadPoint[0].Red, card.Scanboard02Info.SendDataBadPoint[123], card.ConstData.ChipRegisterLatPower.Count(x => x != null), card.ConstData.ChipRegisterPointDetect.Length);
+                card.ConstData.ChipRegisterBadPoint[0].Red, card.Scanboard02Info.SendDataBadPoint[123], card.ConstData.ChipRegisterLatPower.Length, card.ConstData.ChipRegisterPointDetect.Length);
 
             chip.CardParam[0].BlankTime = 120;
             chip.SynAllFreParam(ReceiverParamEnum.blankTime1);
