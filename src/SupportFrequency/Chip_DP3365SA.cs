@@ -69,7 +69,7 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
                     var ucVm = vc.UC_Resister?.DataContext as UC_DP3365SA_ExtendViewModel;
                     if (ucVm != null)
                     {
-                        ucVm.ClearReferences(); ;
+                        ucVm.ClearReferences();
                     }
                 }
             }
@@ -171,15 +171,15 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
             data[106] = (byte)((_receiverCard.ConstData.DecodeParamCBB.BlankTime / _receiverCard.ConstData.CapabilityParam.DclkUnitCycle) >> 8);
             data[111] = (byte)_receiverCard.ConstData.CapabilityParam.TotalGclkUintCountPerScan;
             data[112] = (byte)(_receiverCard.ConstData.CapabilityParam.TotalGclkUintCountPerScan >> 8);
-            data[123] = (byte)0x2a;//42=2 * 21 = 2 * 10.5 = 42
-            data[134] = (byte)0x01;
+            data[123] = 0x2a;//42=2 * 21 = 2 * 10.5 = 42
+            data[134] = 0x01;
             data[138] = (byte)(_receiverCard.ConstData.CapabilityParam.DclkUnitCycle - _receiverCard.ConstData.CapabilityParam.DclkPhase);
             data[139] = (byte)((_receiverCard.ConstData.CapabilityParam.DclkUnitCycle - _receiverCard.ConstData.CapabilityParam.DclkPhase) >> 8);
-            data[140] = (byte)0x07;
-            data[162] = (byte)0x00;
-            data[163] = (byte)0X00;
-            data[169] = (byte)0x01;
-            data[161] = (byte)0x00;
+            data[140] = 0x07;
+            data[162] = 0x00;
+            data[163] = 0X00;
+            data[169] = 0x01;
+            data[161] = 0x00;
             ushort pvcc = (ushort)_receiverCard.ConstData.ChipRegisterGroups[13].Red.GetBitsValue(7, 7);
             ushort tvcc = (ushort)_receiverCard.ConstData.ChipRegisterGroups[1].Red.GetBitsValue(6, 0);
             ushort sdTimeH = (ushort)(pvcc * 128 + tvcc + 1);
@@ -189,10 +189,10 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
             dccLevel = _receiverCard.ConstData.ChipRegisterGroups[11].VRed.GetBitsValue(15, 14) == 2 ? (byte)2 : dccLevel;
             var vsEdgeDetectModel = (byte)0; //预留档位，当前置为0,	0：边沿检测模式0	1：边沿检测模式1	2 边沿检测模式2
             var rowEdge = _chipSetting.K_ROW_EDGE == 0 ? (byte)0 : (byte)1;//-ROW失能边沿检测 1是  0否
-            var CheckOnlyColEdge = _chipSetting.K_OPEN_DET == 0 ? (byte)0 : (byte)1;//仅采用列边沿检测 1是，0否
-            data[183] = (byte)((CheckOnlyColEdge << 7) + (rowEdge << 6) + (vsEdgeDetectModel << 4) + dccLevel + 8);//该手册是 1表示强制开启，0表示，不开启 ，但先加个上个版本对的代码
-            data[218] = (byte)0x14;//20
-            data[219] = (byte)0x04;//4
+            var checkOnlyColEdge = _chipSetting.K_OPEN_DET == 0 ? (byte)0 : (byte)1;//仅采用列边沿检测 1是，0否
+            data[183] = (byte)((checkOnlyColEdge << 7) + (rowEdge << 6) + (vsEdgeDetectModel << 4) + dccLevel + 8);//该手册是 1表示强制开启，0表示，不开启 ，但先加个上个版本对的代码
+            data[218] = 0x14;//20
+            data[219] = 0x04;//4
         }
         #endregion
         #region 坏点检测
