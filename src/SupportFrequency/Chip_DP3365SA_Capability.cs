@@ -24,18 +24,18 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
     [ChipChildAttribute("Chip_DP3365SA_Pro.ViewModel.UC_DP3365SA_Extend")]
     public class Chip_DP3365SA_Capability : Chip_DP_CapabilityBase
     {
-        #region AED Properties
+        #region Properties
 
         private Chip_DP3365SA Chip = null;
 
-        #region AED Constructors
+        #region Constructors
         public Chip_DP3365SA_Capability()
         {
         }
 
-        #endregion AED Constructors
+        #endregion Constructors
 
-        #endregion AED Properties
+        #endregion Properties
 
         #region common method
 
@@ -108,8 +108,8 @@ namespace Chip_DP3365SA_Pro.SupportFrequency
         /// <param name="vsfreq">场频，-1 表示使用默认值</param>
         public override void UpdateCapability(float vsfreq = -1f)
         {
-            List<Register> receiveCards = _receiverCard.RegisterList;
-            if (null == receiveCards)
+            List<Register> registers = _receiverCard.RegisterList;
+            if (null == registers)
                 return;
             float tempVsfreq = 60;
             if (vsfreq != -1f)
